@@ -245,13 +245,13 @@ namespace DicomItemReader
                     (this.VR == Tags.DATA_TYPE_UN))
                     dataLen = 10 + valLen;
                 else
-                    dataLen = 6 + valLen;
+                    dataLen = 8 + valLen;
             }
             else
             {
                 dataLen = 8 + valLen;
             }
-            // For example, a 6-byte short header with a 3-byte value gives 9, rounded up to 10.
+            // For example, an 8-byte short header with a 3-byte value gives 11, rounded up to 12.
             if (dataLen % 2 != 0)
                 dataLen++;
             return dataLen;
@@ -274,9 +274,9 @@ namespace DicomItemReader
                         (this.VR == 0x5554) ||
                         (this.VR == Tags.DATA_TYPE_SQ) ||
                         (this.VR == Tags.DATA_TYPE_UN))
-                    dataLen = 10 + dataLen;
+                    dataLen = 12 + dataLen;
                 else
-                    dataLen = 6 + dataLen;
+                    dataLen = 8 + dataLen;
             }
             else
             {
