@@ -99,6 +99,14 @@ namespace DicomItemReader
                 data_serial.WriteByte((byte)((element._tag & 0xff000000) >> 24));
                 data_serial.WriteByte((byte)(element._tag & 0x000000ff));
                 data_serial.WriteByte((byte)((element._tag & 0x0000ff00) >> 8));
+                // An explicit VR sequence carries its VR and two reserved bytes; items carry none.
+                if (element.explicitVR && element.VR == Tags.DATA_TYPE_SQ)
+                {
+                    data_serial.WriteByte((byte)((element.VR & 0xff00) >> 8));
+                    data_serial.WriteByte((byte)(element.VR & 0x00ff));
+                    data_serial.WriteByte((byte)0x00);
+                    data_serial.WriteByte((byte)0x00);
+                }
                 // Containers are always written with undefined length, so they must be closed by a
                 // delimiter.
                 data_serial.WriteByte((byte)0xff);
@@ -147,9 +155,9 @@ namespace DicomItemReader
                 _data[3] = (byte)((element._tag & 0x0000ff00) >> 8);
                 if (element.explicitVR)
                 {
-                    // Bytes 4 and 5 hold the VR slot and are written as zero here.
-                    _data[4] = (byte)(0x00);
-                    _data[5] = (byte)(0x00);
+                    // Bytes 4 and 5 hold the VR, first character first.
+                    _data[4] = (byte)((element.VR & 0xff00) >> 8);
+                    _data[5] = (byte)(element.VR & 0x00ff);
                     // The 16-bit or 32-bit length choice uses this.VR, which is the VR of the
                     // instance the method is called on, not element.VR.
                     if (VRs.IsLengthField16Bit(this.VR))
@@ -171,24 +179,25 @@ namespace DicomItemReader
                     }
                     else
                     {
+                        // Bytes 6 and 7 are reserved and stay zero; the length follows them.
                         if (element.bytOrder == WarpedStream.byteOrder.bigEdition)
                         {
-                            _data[6] = (byte)((valLen & 0xff000000) >> 24);
-                            _data[7] = (byte)((valLen & 0x00ff0000) >> 16);
-                            _data[8] = (byte)((valLen & 0x0000ff00) >> 8);
-                            _data[9] = (byte)(valLen & 0x000000ff);
+                            _data[8] = (byte)((valLen & 0xff000000) >> 24);
+                            _data[9] = (byte)((valLen & 0x00ff0000) >> 16);
+                            _data[10] = (byte)((valLen & 0x0000ff00) >> 8);
+                            _data[11] = (byte)(valLen & 0x000000ff);
                         }
                         else
                         {
-                            _data[6] = (byte)(valLen & 0x000000ff);
-                            _data[7] = (byte)((valLen & 0x0000ff00) >> 8);
-                            _data[8] = (byte)((valLen & 0x00ff0000) >> 16);
-                            _data[9] = (byte)((valLen & 0xff000000) >> 24);
+                            _data[8] = (byte)(valLen & 0x000000ff);
+                            _data[9] = (byte)((valLen & 0x0000ff00) >> 8);
+                            _data[10] = (byte)((valLen & 0x00ff0000) >> 16);
+                            _data[11] = (byte)((valLen & 0xff000000) >> 24);
                         }
                         if (element.value == null)
                             throw new Exception(String.Format("异常：tag{0} value未赋值 ", Tags.ToHexString(element.tag)));
                         for (int i = 0; i < element.value.Length; i++)
-                            _data[10 + i] = (byte)element.value[i];
+                            _data[12 + i] = (byte)element.value[i];
                     }
                 }
                 else
@@ -243,7 +252,7 @@ namespace DicomItemReader
                     (this.VR == 0x5554) ||
                     (this.VR == Tags.DATA_TYPE_SQ) ||
                     (this.VR == Tags.DATA_TYPE_UN))
-                    dataLen = 10 + valLen;
+                    dataLen = 12 + valLen;
                 else
                     dataLen = 8 + valLen;
             }

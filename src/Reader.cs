@@ -28,7 +28,7 @@ namespace DicomItemReader
         /// </summary>
         public IDictionary<uint, DataElement> pdvDecoding()
         {
-            FileStream fs = new FileStream("IM-0001-0002.bin", FileMode.Open);
+            using FileStream fs = new FileStream("IM-0001-0002.bin", FileMode.Open);
             WarpedStream pdv_stream = new WarpedStream(fs, bytOrder);
             IDictionary<uint, DataElement> elements = new Dictionary<uint, DataElement>();
             // Reads until the file position reaches the file length. A short final element still
@@ -143,10 +143,8 @@ namespace DicomItemReader
             dataElement.tag = itemTag;
             if (dataElement.tag == Tags.ITEM_TAG)
             {
-                // Item headers are treated as undefined length. Their 4-byte length field is
-                // skipped, not read.
-                dataElement.len = 0xFFFFFFFF;
-                pdv_stream.skip(4);
+                // Item headers carry no VR. An item of defined length keeps its bytes as its value.
+                dataElement.len = pdv_stream.readUint();
                 return dataElement;
             }
             else if (dataElement.tag == Tags.ITEM_DELIMITATION_TAG_TAG || dataElement.tag == Tags.SEQUENCE_END_TAG)
@@ -158,6 +156,7 @@ namespace DicomItemReader
                 return dataElement;
             }
 
+            dataElement.explicitVR = ExplicitVR;
             if (ExplicitVR)
             {
                 // 读取VR

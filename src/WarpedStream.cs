@@ -268,8 +268,10 @@ namespace DicomItemReader
             if (count <= 0)
                 return "";
             count = limitToAvailable(count);
-            byte[] readbytes = new byte[count];
-            int readlen = br.Read(readbytes, 0, count);
+            // ReadBytes keeps reading until count bytes or the end, so a network stream that
+            // delivers the string in pieces still gives all of it.
+            byte[] readbytes = br.ReadBytes(count);
+            int readlen = readbytes.Length;
 
             postion += readlen;
             // Decoded as Latin-1, one char per byte, with NUL padding removed.
@@ -305,10 +307,11 @@ namespace DicomItemReader
         //写入tag 
         public void writeTag(uint tag)
         {
-            // Writes the raw big-endian bytes of the value, which is not the inverse of readTag's
-            // layout.
+            // The inverse of readTag. For example, 0x00100020 is written as 10 00 20 00.
             byte[] readbytes = BitConverter.GetBytes(tag);
             Array.Reverse(readbytes);
+            Array.Reverse(readbytes, 0, 2);
+            Array.Reverse(readbytes, 2, 2);
             writeBytes(readbytes);
         }
 

@@ -21,6 +21,18 @@ namespace DicomItemReader.Tests
             Console.SetOut(output);
             return new Reader().pdvDecoding();
         }
+
+        /// <summary>
+        /// Reads the given bytes as IM-0001-0002.bin from a folder of their own.
+        /// </summary>
+        public static IDictionary<uint, DataElement> read(byte[] data)
+        {
+            string folder = Directory.CreateTempSubdirectory().FullName;
+            File.WriteAllBytes(Path.Combine(folder, "IM-0001-0002.bin"), data);
+            Directory.SetCurrentDirectory(folder);
+            Console.SetOut(new StringWriter());
+            return new Reader().pdvDecoding();
+        }
     }
 
     public class ReaderTests
@@ -57,16 +69,26 @@ namespace DicomItemReader.Tests
         [Fact]
         public void ShortFinalValueStillEndsTheRead()
         {
-            string folder = Directory.CreateTempSubdirectory().FullName;
             // (0010,0010) PN announces 8 bytes, but only "Doe" follows.
-            File.WriteAllBytes(Path.Combine(folder, "IM-0001-0002.bin"),
+            IDictionary<uint, DataElement> elements = Sample.read(
                 new byte[] { 0x10, 0x00, 0x10, 0x00, (byte)'P', (byte)'N', 0x08, 0x00, (byte)'D', (byte)'o', (byte)'e' });
-            Directory.SetCurrentDirectory(folder);
-            Console.SetOut(new StringWriter());
-
-            IDictionary<uint, DataElement> elements = new Reader().pdvDecoding();
 
             Assert.Equal("Doe"u8.ToArray(), elements.Single().Value.value);
+        }
+
+        [Fact]
+        public void ItemOfDefinedLengthKeepsItsBytes()
+        {
+            byte[] code = { 0x08, 0x00, 0x00, 0x01, (byte)'S', (byte)'H', 0x04, 0x00, (byte)'X', (byte)'R', (byte)'0', (byte)'1' };
+            byte[] sequence = new byte[] { 0x08, 0x00, 0x32, 0x10, (byte)'S', (byte)'Q', 0x00, 0x00, 0xFF, 0xFF, 0xFF, 0xFF, 0xFE, 0xFF, 0x00, 0xE0, 0x0C, 0x00, 0x00, 0x00 }
+                .Concat(code).Concat(new byte[] { 0xFE, 0xFF, 0xDD, 0xE0, 0x00, 0x00, 0x00, 0x00 }).ToArray();
+            byte[] name = { 0x10, 0x00, 0x10, 0x00, (byte)'P', (byte)'N', 0x04, 0x00, (byte)'D', (byte)'o', (byte)'e', (byte)'^' };
+
+            IDictionary<uint, DataElement> elements = Sample.read(sequence.Concat(name).ToArray());
+
+            Assert.Equal(new uint[] { 0x00081032, 0x00100010 }, elements.Keys.ToArray());
+            Assert.Equal(code, elements[0x00081032].items.Single().value);
+            Assert.Equal(sequence, elements[0x00081032].serial());
         }
     }
 }
