@@ -249,7 +249,7 @@ namespace DicomItemReader
                 if ((this.VR == Tags.DATA_TYPE_OB) ||
                     (this.VR == Tags.DATA_TYPE_OW) ||
                     (this.VR == Tags.DATA_TYPE_OF) ||
-                    (this.VR == 0x5554) ||
+                    (this.VR == Tags.DATA_TYPE_UT) ||
                     (this.VR == Tags.DATA_TYPE_SQ) ||
                     (this.VR == Tags.DATA_TYPE_UN))
                     dataLen = 12 + valLen;
@@ -280,7 +280,7 @@ namespace DicomItemReader
                 else if ((this.VR == Tags.DATA_TYPE_OB) ||
                         (this.VR == Tags.DATA_TYPE_OW) ||
                         (this.VR == Tags.DATA_TYPE_OF) ||
-                        (this.VR == 0x5554) ||
+                        (this.VR == Tags.DATA_TYPE_UT) ||
                         (this.VR == Tags.DATA_TYPE_SQ) ||
                         (this.VR == Tags.DATA_TYPE_UN))
                     dataLen = 12 + dataLen;

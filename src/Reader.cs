@@ -167,7 +167,7 @@ namespace DicomItemReader
                 VR = BitConverter.ToUInt16(dataArr, 0);
                 dataElement.VR = VR;
                 // 根据VR，如果是这种：OB，OW，OF，UT，SQ，UN，则读取2字节填充位，再读取4字节长度，或者直接读取2字节长度。
-                if (VR == Tags.DATA_TYPE_OB || VR == Tags.DATA_TYPE_OW || VR == Tags.DATA_TYPE_OF || VR == 0x5554 || VR == Tags.DATA_TYPE_SQ || VR == Tags.DATA_TYPE_UN)
+                if (VR == Tags.DATA_TYPE_OB || VR == Tags.DATA_TYPE_OW || VR == Tags.DATA_TYPE_OF || VR == Tags.DATA_TYPE_UT || VR == Tags.DATA_TYPE_SQ || VR == Tags.DATA_TYPE_UN)
                 {
                     pdv_stream.skip(2); // 跳过
                     valLen = pdv_stream.readUint();
