@@ -104,37 +104,37 @@ namespace DicomItemReader
                 {
                     data_serial.WriteByte((byte)((element.VR & 0xff00) >> 8));
                     data_serial.WriteByte((byte)(element.VR & 0x00ff));
-                    data_serial.WriteByte((byte)0x00);
-                    data_serial.WriteByte((byte)0x00);
+                    data_serial.WriteByte(0x00);
+                    data_serial.WriteByte(0x00);
                 }
                 // Containers are always written with undefined length, so they must be closed by a
                 // delimiter.
-                data_serial.WriteByte((byte)0xff);
-                data_serial.WriteByte((byte)0xff);
-                data_serial.WriteByte((byte)0xff);
-                data_serial.WriteByte((byte)0xff);
+                data_serial.WriteByte(0xff);
+                data_serial.WriteByte(0xff);
+                data_serial.WriteByte(0xff);
+                data_serial.WriteByte(0xff);
                 foreach (DataElement subElement in element.items)
                     subElement.serial(subElement, data_serial);
                 if (element.VR == Tags.DATA_TYPE_SQ)
                 {
                     // Sequence delimiter: tag FFFE,E0DD followed by a zero length.
-                    data_serial.WriteByte((byte)0xfe);
-                    data_serial.WriteByte((byte)0xff);
-                    data_serial.WriteByte((byte)0xdd);
-                    data_serial.WriteByte((byte)0xe0);
+                    data_serial.WriteByte(0xfe);
+                    data_serial.WriteByte(0xff);
+                    data_serial.WriteByte(0xdd);
+                    data_serial.WriteByte(0xe0);
                 }
                 else
                 {
                     // Item delimiter: tag FFFE,E00D followed by a zero length.
-                    data_serial.WriteByte((byte)0xfe);
-                    data_serial.WriteByte((byte)0xff);
-                    data_serial.WriteByte((byte)0x0d);
-                    data_serial.WriteByte((byte)0xe0);
+                    data_serial.WriteByte(0xfe);
+                    data_serial.WriteByte(0xff);
+                    data_serial.WriteByte(0x0d);
+                    data_serial.WriteByte(0xe0);
                 }
-                data_serial.WriteByte((byte)0x00);
-                data_serial.WriteByte((byte)0x00);
-                data_serial.WriteByte((byte)0x00);
-                data_serial.WriteByte((byte)0x00);
+                data_serial.WriteByte(0x00);
+                data_serial.WriteByte(0x00);
+                data_serial.WriteByte(0x00);
+                data_serial.WriteByte(0x00);
             }
             else
             {
@@ -197,7 +197,7 @@ namespace DicomItemReader
                         if (element.value == null)
                             throw new Exception(String.Format("异常：tag{0} value未赋值 ", Tags.ToHexString(element.tag)));
                         for (int i = 0; i < element.value.Length; i++)
-                            _data[12 + i] = (byte)element.value[i];
+                            _data[12 + i] = element.value[i];
                     }
                 }
                 else
@@ -219,7 +219,7 @@ namespace DicomItemReader
                     if (element.value == null)
                         throw new Exception(String.Format("异常：tag{0} value未赋值 ", Tags.ToHexString(element.tag)));
                     for (int i = 0; i < element.value.Length; i++)
-                        _data[8 + i] = (byte)element.value[i];
+                        _data[8 + i] = element.value[i];
                 }
                 data_serial.Write(_data, 0, _data.Length);
             }
@@ -239,7 +239,7 @@ namespace DicomItemReader
             valLen = 0;
             // The actual value length takes precedence over len whenever a value is present.
             if (this.VR != Tags.DATA_TYPE_SQ && this.value != null)
-                valLen = (int)value.Length;
+                valLen = value.Length;
             else if (this.VR == Tags.DATA_TYPE_SQ && this.value != null && this.len == 0xffffffff)
                 return -1;
             else

@@ -331,7 +331,7 @@ namespace DicomItemReader
                         strByte[i] = 0;
                     else
                     {
-                        strByte[i] = (byte)strByte2[i];
+                        strByte[i] = strByte2[i];
                     }
                 }
                 bw.Write(strByte, 0, length); //不够长度继续补0
