@@ -133,14 +133,11 @@ namespace DicomItemReader
         public DataElement readItemHeader(WarpedStream pdv_stream)
         {
             DataElement dataElement;
-            uint itemTag;
             ushort VR;
-            uint valLen;
 
             dataElement = new DataElement();
             dataElement.bytOrder = bytOrder;
-            itemTag = pdv_stream.readTag();
-            dataElement.tag = itemTag;
+            dataElement.tag = pdv_stream.readTag();
             if (dataElement.tag == Tags.ITEM_TAG)
             {
                 // Item headers carry no VR. An item of defined length keeps its bytes as its value.
@@ -170,8 +167,7 @@ namespace DicomItemReader
                 if (VR == Tags.DATA_TYPE_OB || VR == Tags.DATA_TYPE_OW || VR == Tags.DATA_TYPE_OF || VR == Tags.DATA_TYPE_UT || VR == Tags.DATA_TYPE_SQ || VR == Tags.DATA_TYPE_UN)
                 {
                     pdv_stream.skip(2); // 跳过
-                    valLen = pdv_stream.readUint();
-                    dataElement.len = valLen;
+                    dataElement.len = pdv_stream.readUint();
                 }
                 else
                 {
