@@ -308,11 +308,11 @@ namespace DicomItemReader
         public void writeTag(uint tag)
         {
             // The inverse of readTag. For example, 0x00100020 is written as 10 00 20 00.
-            byte[] readbytes = BitConverter.GetBytes(tag);
-            Array.Reverse(readbytes);
-            Array.Reverse(readbytes, 0, 2);
-            Array.Reverse(readbytes, 2, 2);
-            writeBytes(readbytes);
+            byte[] writebytes = BitConverter.GetBytes(tag);
+            Array.Reverse(writebytes);
+            Array.Reverse(writebytes, 0, 2);
+            Array.Reverse(writebytes, 2, 2);
+            writeBytes(writebytes);
         }
 
         public void writeString(string str, int length)
